@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable] 
+public class VoxSound
+{
+    public string voxCommand;
+    public AudioClip voxSound;
+}
