@@ -118,6 +118,8 @@ public class ChatBehaviour : NetworkBehaviour
 
         HandleInput();
 
+        chatBox.gameObject.SetActive(!hideChat);
+
         if(chatInput.isFocused)
         {
             chatBoxBackdrop.color = Color.Lerp(chatBoxBackdrop.color, snapShotBoxBackdrop, 15.5f * Time.deltaTime);

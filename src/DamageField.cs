@@ -22,7 +22,7 @@ public class DamageField : MonoBehaviour
 
     void Update()
     {
-        if(!(TeldenixNetworkManager.current.isNetworkActive && playerParent != null))
+        if(!(SeejNetworkManager.current.isNetworkActive && playerParent != null))
         {
             StopAllCoroutines();
 

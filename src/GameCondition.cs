@@ -1,0 +1,6 @@
+public enum GameCondition
+{
+    Buffering,
+    In_Game,
+    Spectating
+}

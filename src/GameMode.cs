@@ -1,0 +1,7 @@
+public enum GameMode
+{
+    None,
+    Deathmatch,
+    Team_Deathmatch,
+    Capture_The_Flag
+}

@@ -1,0 +1,6 @@
+public enum Team
+{
+    Neutral,
+    Red,
+    Blue
+}
