@@ -78,7 +78,7 @@ public static partial class Program
     static SpriteRenderer Sprite(Transform parent, string name, float y)
     {
         GameObject go = Node(parent, name, 0, y, 0);
-        Set(go.AddComponent<Billboard>(), "findMainCamera", true);
+        Set(go.AddComponent<Billboard>(), "findMainCamera", true, "ignoreY", true);
         return go.AddComponent<SpriteRenderer>();
     }
 
