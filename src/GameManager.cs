@@ -163,22 +163,25 @@ public class GameManager : NetworkBehaviour
         if (AtHomeFlag(redFlagCarrier, bluFlagObj))
         {
             bluPoints++;
-            Init_ServerMessage("<color=cyan>Blue</color> team captured the flag!");
-            Rpc_PlayAnnouncer("blueScores");
-            redFlagCarrier.holdingFlag = false;
+            Capture(redFlagCarrier, redFlagObj, "<color=cyan>Blue</color>", "blueScores");
             redFlagCarrier = null;
-            redFlagObj.ResetFlagPosition();
         }
 
         if (AtHomeFlag(bluFlagCarrier, redFlagObj))
         {
             redPoints++;
-            Init_ServerMessage("<color=red>Red</color> team captured the flag!");
-            Rpc_PlayAnnouncer("redScores");
-            bluFlagCarrier.holdingFlag = false;
+            Capture(bluFlagCarrier, bluFlagObj, "<color=red>Red</color>", "redScores");
             bluFlagCarrier = null;
-            bluFlagObj.ResetFlagPosition();
         }
+    }
+
+    [Server]
+    void Capture(Player carrier, TeamFlagPickup carriedFlag, string team, string announcerTag)
+    {
+        Init_ServerMessage(team + " team captured the flag!");
+        Rpc_PlayAnnouncer(announcerTag);
+        carrier.holdingFlag = false;
+        carriedFlag.ResetFlagPosition();
     }
 
     bool AtHomeFlag(Player carrier, TeamFlagPickup homeFlag)

@@ -59,7 +59,9 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public float fillAmount = 1f;
+        private float fill = 1f;
+
+        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
     }
 
     public class Selectable : Behaviour
