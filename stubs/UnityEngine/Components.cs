@@ -34,7 +34,6 @@ namespace UnityEngine
         [NonSerialized] private Dictionary<string, bool> bools = new Dictionary<string, bool>();
 
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
     }
 
     public class Material : Object
@@ -84,6 +83,5 @@ namespace UnityEngine
         private float alphaValue = 1f;
 
         public float alpha { get => alphaValue; set => alphaValue = Mathf.Clamp01(value); }
-        public bool interactable = true, blocksRaycasts = true;
     }
 }
