@@ -33,6 +33,7 @@ public static partial class Program
         playerPrefab = Engine.Prefab(BuildPlayer);
         SceneManager.Register("Map", BuildMap);
         SceneManager.LoadScene("Map");
+        AudioManager.instance.Play("menuMusic");
         Engine.Frame();
     }
 
@@ -90,6 +91,7 @@ public static partial class Program
             case "join":
                 if (!NetworkServer.active)
                     return "no game is hosted here\n";
+                Engine.Frame();
                 NetworkServer.AddRemoteConnection().playerObject.GetComponent<Player>().Cmd_EnterGame(w[1]);
                 Engine.Frame();
                 break;
@@ -125,6 +127,11 @@ public static partial class Program
             ((InputField)Field(Player.current.GetComponent<ChatBehaviour>(), "chatInput")).Type(text);
             return "";
         }
+        if (Field(GameUI.current, field) is Slider slider)
+        {
+            slider.value = Num(text);
+            return "";
+        }
         if (!(Field(GameUI.current, field) is InputField input))
             return "no input field " + field + "\n";
         input.text = text;
@@ -149,6 +156,7 @@ public static partial class Program
     {
         StringBuilder s = new StringBuilder(), meters = new StringBuilder("meters:"), groups = new StringBuilder("alpha:");
         GameUI ui = GameUI.current;
+        GameObject follow = CameraFunction.current.focusedPlayer;
         foreach (FieldInfo f in typeof(GameUI).GetFields(All))
         {
             object v = f.GetValue(ui);
@@ -165,7 +173,9 @@ public static partial class Program
             .Append(" connect=").Append(On(ui.connectButton.interactable))
             .Append(" cursor=").Append(Cursor.lockState)
             .Append(" camera=").Append(Camera.main ? Camera.main.transform.root.name : "none")
-            .Append(" fog=").Append(On(RenderSettings.fog)).Append('\n');
+            .Append(" fog=").Append(On(RenderSettings.fog))
+            .Append(" teamScore=").Append(On(((MenuElement)Field(ui, "teamScoreDolly")).isEnabled))
+            .Append(" follow=").Append(follow ? follow.GetComponent<Player>().playerNickname : "none").Append(' ').Append(Pos(CameraFunction.current.transform.position)).Append('\n');
 
         GunShotDebug debug = ui.GetComponentInChildren<GunShotDebug>();
         s.Append("debug:");
@@ -181,9 +191,16 @@ public static partial class Program
                 .Append(chat.focusedInChat ? ", typing)\n" : ")\n");
 
         s.Append("sound:");
-        if (Player.current)
-            foreach (AudioSource a in Player.current.GetComponentsInChildren<AudioSource>(true))
-                s.Append(a.lastClip ? " " + a.lastClip.name : "");
+        AudioSource[] sources = Player.current ? Player.current.GetComponentsInChildren<AudioSource>(true) : new AudioSource[0];
+        foreach (AudioSource a in sources)
+        {
+            foreach (AudioClip clip in a.started)
+                s.Append(clip ? " " + clip.name : "");
+            a.started.Clear();
+        }
+        foreach (AudioSource a in sources)
+            if (a.loop && a.isPlaying)
+                s.AppendFormat(C, " {0}={1:0.00}", a.clip.name, a.volume);
         if (GameManager.current && GameManager.current.aSrc.lastClip)
             s.Append(" announcer:").Append(GameManager.current.aSrc.lastClip.name);
         foreach (Sound snd in AudioManager.instance.sounds)

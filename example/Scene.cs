@@ -63,8 +63,8 @@ public static partial class Program
         gm.announcerSFX = Array.ConvertAll(new[] { "redFlagTaken", "blueFlagTaken", "redFlagReturned", "blueFlagReturned", "redScores", "blueScores" },
             tag => new AnnouncerSFX { soundTag = tag, soundClip = Clip("announcer_" + tag) });
         Set(gm, "warmupTime", 10f);
-        gm.redFlagObj = Flag("RedFlag", Team.Red, -40);
-        gm.bluFlagObj = Flag("BlueFlag", Team.Blue, 40);
+        gm.redFlagObj = Flag("RedFlag", Team.Red);
+        gm.bluFlagObj = Flag("BlueFlag", Team.Blue);
 
         HealthPickup health = Node(null, "HealthPickup", 0, 0, 25).AddComponent<HealthPickup>();
         health.entityID = 1;
@@ -82,9 +82,10 @@ public static partial class Program
         return go.AddComponent<SpriteRenderer>();
     }
 
-    static TeamFlagPickup Flag(string name, Team team, float x)
+    // Built at the origin: MapInfo places the flags on their points and records originPos.
+    static TeamFlagPickup Flag(string name, Team team)
     {
-        GameObject go = Node(null, name, x, 1.2f, 0);
+        GameObject go = Node(null, name);
         TeamFlagPickup flag = go.AddComponent<TeamFlagPickup>();
         flag.flag_team = team;
         flag.flag_rb = go.AddComponent<Rigidbody>();
@@ -94,7 +95,6 @@ public static partial class Program
         flag.pickupRend = Sprite(go.transform, "Sprite", 1);
         flag.minimapIcon = Add<SpriteRenderer>(go.transform, "MinimapIcon", false).gameObject;
         flag.flagIndicator = Sprite(go.transform, "Indicator", 4).transform;
-        flag.originPos = go.transform.position;
         return flag;
     }
 
@@ -102,13 +102,13 @@ public static partial class Program
     static void BuildKept()
     {
         GameUI ui = Node(null, "GameUI", ui: true).AddComponent<GameUI>();
-        Transform canvas = ui.transform, mainMenu = null, pause = null;
+        Transform canvas = ui.transform, mainMenu = null, pause = null, dolly = null;
         foreach (FieldInfo f in typeof(GameUI).GetFields(All))
         {
             if (Array.IndexOf(uiTypes, f.FieldType) < 0)
                 continue;
             Transform parent = f.Name.StartsWith("server_") || f.Name is "nicknameInput" or "ipAdressInput" or "connectButton" ? mainMenu
-                : f.Name is "resumeButton" or "quitButton" ? pause : canvas;
+                : f.Name is "resumeButton" or "quitButton" ? pause : f.Name.EndsWith("TeamPoints") ? dolly : canvas;
             Component c = Node(parent, f.Name, ui: true).AddComponent(f.FieldType);
             f.SetValue(ui, c);
             if (f.Name == "mainmenuUIGroup")
@@ -119,9 +119,13 @@ public static partial class Program
             {
                 Set(menu, "rectValue", new[] { Vector2.zero, new Vector2(-800, 0) }, "lerpSpeed", 10f);
                 pause = f.Name == "pauseMenu_element" ? c.transform : pause;
+                dolly = f.Name == "teamScoreDolly" ? c.transform : dolly;
             }
         }
-        ((Slider)Field(ui, "sensitivtySlider")).value = 2;
+        Slider sensitivity = (Slider)Field(ui, "sensitivtySlider");
+        sensitivity.minValue = 0.1f;
+        sensitivity.maxValue = 10;
+        sensitivity.value = 2;
         ui.reticle_basic = ui.reticle.color = Color.white;
         ui.reticle_red = Color.red;
         ui.connectButton.onClick.AddListener(ui.Join_Game);
@@ -131,7 +135,13 @@ public static partial class Program
         Add<Button>(mainMenu, "Exit_Game").onClick.AddListener(ui.Exit_Game);
         Add<Button>(canvas, "Stop_Connection").onClick.AddListener(ui.Stop_Connection);
         foreach (Button b in ui.GetComponentsInChildren<Button>(true))
+        {
             b.onClick.AddListener(() => AudioManager.instance.Play("click"));
+            if (b.name is "Host_Game" or "connectButton")
+                b.onClick.AddListener(() => AudioManager.instance.StopAllLoops());
+            else if (b.name is "Stop_Connection" or "quitButton")
+                b.onClick.AddListener(() => AudioManager.instance.Play("menuMusic"));
+        }
 
         GunShotDebug debug = Add<GunShotDebug>(canvas, "GunShotDebug");
         foreach (FieldInfo f in typeof(GunShotDebug).GetFields(All | BindingFlags.DeclaredOnly))
@@ -184,6 +194,7 @@ public static partial class Program
         move.surfLoopAsrc = Add<AudioSource>(r, "SurfAudio", false);
         move.surfLoopAsrc.clip = Clip("surfLoop");
         move.jetpackAsrc.loop = move.surfLoopAsrc.loop = true;
+        move.jetpackAsrc.playOnAwake = false;
         move.pushJumpSound = Clip("pushJump");
         move.landThumpSound = Clip("landThump");
         move.jumpInputSound = Clip("jump");

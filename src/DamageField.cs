@@ -51,7 +51,7 @@ public class DamageField : MonoBehaviour
                         else
                         {
                             if(otherPlayer.isPushed)
-                                break;
+                                continue;
 
                             otherPlayer.NetworkisPushed = true;
 

@@ -42,6 +42,7 @@ public class GameManager : NetworkBehaviour
     {
         serverName = SeejNetworkManager.current.serverName;
         warmupTimer = warmupTime;
+        matchTimer = SeejNetworkManager.current.matchTime;
     }
 
     private void Update()
@@ -52,8 +53,8 @@ public class GameManager : NetworkBehaviour
             Handle_Match();
         }
 
-        // While warming up the timer shows the full match time.
-        int seconds = Mathf.CeilToInt(gameMode_started ? matchTimer : SeejNetworkManager.current.matchTime);
+        // The synced timer holds the full match time while warming up.
+        int seconds = Mathf.CeilToInt(matchTimer);
         GameUI.current.gameTimer.text = string.Format("{0}:{1:00}", seconds / 60, seconds % 60);
         GameUI.current.text_warmupNotice.text = gameMode_started ? string.Empty : "Warm-up: " + Mathf.CeilToInt(warmupTimer);
     }
@@ -72,7 +73,6 @@ public class GameManager : NetworkBehaviour
             if (warmupTimer <= 0)
             {
                 gameMode_started = true;
-                matchTimer = SeejNetworkManager.current.matchTime;
                 Init_ServerMessage("Match started!");
             }
 
@@ -127,8 +127,13 @@ public class GameManager : NetworkBehaviour
             p.deaths = 0;
         }
 
+        foreach (TeamFlagPickup flag in new[] { redFlagObj, bluFlagObj })
+            if (flag.flagTaken || flag.strayFlag)
+                flag.ResetFlag();
+
         gameMode_started = false;
         warmupTimer = warmupTime;
+        matchTimer = SeejNetworkManager.current.matchTime;
     }
 
     #endregion

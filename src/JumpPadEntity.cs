@@ -32,10 +32,10 @@ public class JumpPadEntity : MonoBehaviour
                     if(player.isServer && jumpBuffer <= 0)
                     {
                         if(player.currentHealth <= 0)
-                            break;
+                            continue;
 
                         if(player.currentCondition != GameCondition.In_Game)
-                            break;
+                            continue;
 
                         PlayerMove playerMove = player.GetComponent<PlayerMove>();
 

@@ -93,7 +93,11 @@ public class Player : NetworkBehaviour
     private void Start()
     {
         if (isLocalPlayer)
+        {
             current = this;
+            CameraFunction.current.focusedPlayer = gameObject;
+            CameraFunction.current.CameraReset();
+        }
         else
             cameraObject.SetActive(false);
     }

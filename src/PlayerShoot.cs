@@ -115,6 +115,8 @@ public class PlayerShoot : NetworkBehaviour
     {
         DamageField blast = primary ? primaryBlast : altBlast;
 
+        // Off the shooter's transform, the blast stays where it goes off.
+        blast.transform.SetParent(null);
         blast.transform.position = point;
         blast.transform.rotation = rot;
         blast.playerParent = player;

@@ -19,6 +19,7 @@ public class CombatTests
         float speed = Move.currentAcceleration;
         Assert.True(speed > 3 && Play.Me.transform.position.z > 5);
         Assert.True(Play.Field<UnityEngine.UI.Image>(GameUI.current, "speedMeter").fillAmount > 0.5f);
+        Assert.Matches(@"surfLoop=0\.[1-3]", Program.Run("show"));
 
         Program.Run("hold LeftShift", "wait 30");
         Assert.True(Move.currentAcceleration < speed - 1);
@@ -75,7 +76,7 @@ public class CombatTests
     {
         Duel("Deathmatch");
         Player bob = Play.Get("Bob");
-        Program.Run(fire, "wait 1");
+        Assert.Equal(health < 100, Program.Run(fire, "wait 1", "show").Contains("sound: hit pushJump"));
         Assert.Equal(health, bob.currentHealth);
         Assert.Equal(health < 100, bob.isHurt);
         Assert.Equal(pushed, bob.isPushed);
@@ -83,6 +84,25 @@ public class CombatTests
         Assert.Equal(health < 100, Play.Field<CanvasGroup>(GameUI.current, "reticle_hitGroup").alpha > 0);
         Program.Run("wait 30");
         Assert.True(Vector3.Distance(bob.transform.position, new Vector3(0, 1.2f, 5)) > 2);
+    }
+
+    [Fact]
+    public void ABlastStaysWhereItGoesOffWhenTheShooterMoves()
+    {
+        Duel("Deathmatch");
+        Program.Run("join Cid", "put Cid 8 1.2 5", "press Mouse0", "put me 8 1.2 0", "wait 2");
+        Assert.True(Play.Get("Bob").isHurt);
+        Assert.False(Play.Get("Cid").isHurt);
+    }
+
+    [Fact]
+    public void APushBlastSkipsAPlayerAlreadyPushedAndPushesTheNext()
+    {
+        Duel("Deathmatch");
+        Program.Run("join Cid", "put Cid 1 1.2 5.5");
+        Play.Get("Bob").isPushed = true;
+        Program.Run("press Mouse1", "wait 1");
+        Assert.True(Play.Get("Cid").isPushed);
     }
 
     // Bob at z 2.5 stands so close that the blast on him also catches Ann.

@@ -30,7 +30,7 @@ public class MatchTests
         GameManager.current.bluPoints = 2;
         string s = Program.Run("hold Tab", "wait 30", "show");
         Assert.True(Play.Field<CanvasGroup>(GameUI.current, "scoreboardUIGroup").alpha > 0.9f);
-        Assert.True(Play.Field<MenuElement>(GameUI.current, "teamScoreDolly").isEnabled);
+        Assert.Contains("teamScore=on", s);
         Assert.Contains("text_blueTeamPoints: 2\ntext_serverName: SEEJ Server\ntext_mapName: Arena\ntext_gameModeName: Team_Deathmatch\n"
             + "text_teamList: <color=red>Red</color>  | <color=cyan>Blue</color>\ntext_playerList: Ann  | Bob\ntext_killList: 0  | 3\ntext_deathList: 0  | 1\n", s);
     }
@@ -38,7 +38,10 @@ public class MatchTests
     [Fact]
     public void MatchWarmsUpThenCountsDownThenEndsAndResets()
     {
-        string s = Play.Host("Deathmatch", new[] { "type server_MatchTimeInput 3" }, "show");
+        Play.Host("Deathmatch", new[] { "type server_MatchTimeInput 3" });
+        // A client's own settings keep the form's default; the timer shows the server's synced one.
+        SeejNetworkManager.current.matchTime = 150;
+        string s = Program.Run("show");
         Assert.Contains("gameTimer: 0:03\ntext_warmupNotice: Warm-up: 10\n", s);
         s = Program.Run("wait 660", "show");
         Assert.Contains("gameTimer: 0:02\n", s);
@@ -98,6 +101,17 @@ public class MatchTests
         Assert.Equal(1, GameManager.current.redPoints);
         Assert.Contains("announcer:announcer_redScores", s);
         Assert.Contains("flag Blue (40.0, 1.2, 0.0) home", s);
+    }
+
+    [Fact]
+    public void MatchEndSendsACarriedFlagHome()
+    {
+        Play.Host("Capture_The_Flag", new[] { "type server_MatchTimeInput 1" }, "join Bob", "wait 600", "put me 40 1.2 0", "wait 2");
+        TeamFlagPickup flag = GameManager.current.bluFlagObj;
+        Assert.True(flag.flagTaken);
+        Program.Run("put me 0 1.2 0", "wait 70");
+        Assert.False(flag.flagTaken || Play.Me.holdingFlag);
+        Assert.Equal(flag.originPos, flag.transform.position);
     }
 
     [Fact]
@@ -175,7 +189,7 @@ public class MatchTests
     [Fact]
     public void PlayerJoiningBeyondMaxPlayersSpectates()
     {
-        string s = Play.Host("Team_Deathmatch", new[] { "type server_MaxPlayerInput 1" }, "join Bob", "show");
+        string s = Play.Boot("Team_Deathmatch", "type server_MaxPlayerInput 1", "type nicknameInput Ann", "click Host_Game", "join Bob", "show");
         Assert.Equal(GameCondition.Spectating, Play.Get("Bob").currentCondition);
         Assert.Contains("text_teamList: <color=red>Red</color>  | Spectate", s);
     }

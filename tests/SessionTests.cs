@@ -1,6 +1,5 @@
 using Mirror;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class SessionTests
@@ -38,16 +37,18 @@ public class SessionTests
     }
 
     [Fact]
-    public void JoiningSpawnsTheLocalPlayerAsAClientAndStopConnectionCancels()
+    public void StopConnectionCancelsWhileConnectingAndAJoinSpawnsTheLocalPlayerAsAClient()
     {
-        Play.Boot("Deathmatch", "type nicknameInput Cat", "type ipAdressInput 127.0.0.1", "click Join_Game", "wait 5");
-        Assert.True(NetworkClient.active && !NetworkServer.active && Play.Me.isClientOnly);
-        Assert.Equal("127.0.0.1", SeejNetworkManager.current.networkAddress);
-        Assert.Equal("Cat", Play.Me.playerNickname);
-
-        Program.Run("click Stop_Connection", "wait 1");
+        Play.Boot("Deathmatch", "type nicknameInput Cat", "type ipAdressInput 127.0.0.1", "click Join_Game", "wait 10");
+        Assert.True(NetworkClient.active && !NetworkClient.isConnected);
+        Program.Run("click Stop_Connection", "wait 40");
         Assert.False(NetworkClient.active);
         Assert.Null(Play.Me);
+
+        Program.Run("click Join_Game", "wait 31");
+        Assert.True(NetworkClient.isConnected && !NetworkServer.active && Play.Me.isClientOnly);
+        Assert.Equal("127.0.0.1", SeejNetworkManager.current.networkAddress);
+        Assert.Equal("Cat", Play.Me.playerNickname);
     }
 
     [Theory]
@@ -55,9 +56,10 @@ public class SessionTests
     [InlineData("click Join_Game")]
     public void DisconnectInThePauseMenuBringsBackTheMainMenuWhereExitQuits(string start)
     {
-        Play.Boot("Deathmatch", "type nicknameInput Ann", start, "wait 5", "press Escape", "wait 1", "click Disconnect_Session", "wait 1");
+        Play.Boot("Deathmatch", "type nicknameInput Ann", start, "wait 35", "press Escape", "wait 1", "click Disconnect_Session", "wait 1");
         Assert.False(NetworkServer.active || NetworkClient.active);
         Assert.True(Play.Field<CanvasGroup>(UI, "mainmenuUIGroup").gameObject.activeSelf);
+        Assert.Contains("playing:menuMusic", Program.Run("show"));
 
         Program.Run("click Exit_Game");
         Assert.True(Engine.quit);
@@ -66,9 +68,7 @@ public class SessionTests
     [Fact]
     public void MouseTurnsTheViewAtTheSliderSensitivityAndEscapePauses()
     {
-        Play.Host("wait 1");
-        Play.Field<Slider>(UI, "sensitivtySlider").value = 3;
-        Program.Run("wait 1", "mouse 10 0", "mouse 0 5");
+        Play.Host("type sensitivtySlider 3", "wait 1", "mouse 10 0", "mouse 0 5");
         Assert.Equal(30, Play.Me.transform.eulerAngles.y, 3);
         Assert.Equal(345, Play.Me.cameraObject.transform.eulerAngles.x, 3);
 

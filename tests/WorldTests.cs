@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -10,7 +9,7 @@ public class WorldTests
 {
     // Ann joins as a client (a host's player may not chat) and opens the chat.
     static string Client(params string[] lines) =>
-        Play.Boot("Deathmatch", new[] { "type nicknameInput Ann", "click Join_Game", "wait 30", "press Return", "wait 20" }.Concat(lines).ToArray());
+        Play.Boot("Deathmatch", new[] { "type nicknameInput Ann", "click Join_Game", "wait 40", "press Return", "wait 20" }.Concat(lines).ToArray());
 
     static AudioSource Sound(string name) => AudioManager.instance.sounds.First(s => s.name == name).source;
 
@@ -20,6 +19,15 @@ public class WorldTests
         Play.Host("put me 0 1 -25", "wait 15");
         Assert.True(Play.Me.transform.position.y > 4);
         Assert.True(Play.Me.transform.position.z > -23);
+    }
+
+    [Fact]
+    public void JumpPadSkipsADeadPlayerAndLaunchesTheNext()
+    {
+        Play.Host("join Bob");
+        Play.Me.currentHealth = 0;
+        Program.Run("wait 1", "put me 0 1.2 -25", "put Bob 1 1.2 -25", "wait 15");
+        Assert.True(Play.Get("Bob").transform.position.y > 4);
     }
 
     [Fact]
@@ -33,11 +41,7 @@ public class WorldTests
     [Fact]
     public void VoxCommandPlaysItsSound()
     {
-        Client("type chat !gg");
-        // The "Ann: !gg" line would play the message sound over it; without a chat text it is not shown.
-        typeof(ChatBehaviour).GetField("chatText", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ChatBehaviour.current, null);
-        Program.Run("press Return");
-        Assert.Equal("voxGG", ChatBehaviour.current.aSrc.lastClip?.name);
+        Assert.Contains(" voxGG message", Client("type chat !gg", "press Return", "show"));
     }
 
     [Theory]
@@ -78,12 +82,11 @@ public class WorldTests
     }
 
     [Fact]
-    public void AudioManagerPlaysStopsAndStopsLoopsByName()
+    public void MenuMusicPlaysUntilHostingStopsAllLoopsAndStopEndsASoundByName()
     {
-        Play.Boot("Deathmatch", "click Host_Game");
-        Assert.True(Sound("click").isPlaying);
-        AudioManager.instance.Play("menuMusic");
-        AudioManager.instance.StopAllLoops();
+        Play.Boot("Deathmatch");
+        Assert.True(Sound("menuMusic").isPlaying);
+        Program.Run("click Host_Game");
         Assert.False(Sound("menuMusic").isPlaying);
         Assert.True(Sound("click").isPlaying);
         AudioManager.instance.Stop("click");
@@ -118,7 +121,7 @@ public class WorldTests
     public void BlastScaleGrowsAndReplaysOnEachShot()
     {
         Play.Host("press Mouse0", "wait 20");
-        Transform blast = Play.Me.transform.Find("PrimaryBlast");
+        Transform blast = Play.Field<DamageField>(Play.Me.GetComponent<PlayerShoot>(), "primaryBlast").transform;
         Assert.True(blast.localScale.x > 5);
         Program.Run("wait 120", "press Mouse0");
         Assert.True(blast.localScale.x < 2.5f);
@@ -137,7 +140,6 @@ public class WorldTests
     {
         Play.Host("mouse 45 0", "wait 1");
         CameraFunction cam = CameraFunction.current;
-        cam.focusedPlayer = Play.Me.gameObject;
         cam.rotX = 30;
         Program.Run("wait 60");
         Assert.True(Vector3.Distance(cam.transform.position, Play.Me.transform.position) < 0.5f);

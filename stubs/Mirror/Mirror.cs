@@ -1,6 +1,7 @@
 // Stand-in for the Mirror networking library, written for this project: one process, no transport and
 // no code weaver. The attributes are plain markers, so a command or RPC runs its body at once, here.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -149,10 +150,27 @@ namespace Mirror
             StartClient();
         }
 
-        // Having no transport, the client is accepted at once by the server it stands for.
+        // Having no transport, a host's client is accepted at once; a pure client stays connecting
+        // for half a second (30 frames) before the server it stands for accepts it.
         public void StartClient()
         {
-            NetworkClient.active = NetworkClient.isConnected = true;
+            NetworkClient.active = true;
+            if (NetworkServer.active)
+                Accept();
+            else
+                StartCoroutine(Connecting());
+        }
+
+        private IEnumerator Connecting()
+        {
+            for (int i = 0; i < 30; i++)
+                yield return null;
+            Accept();
+        }
+
+        private void Accept()
+        {
+            NetworkClient.isConnected = true;
             OnStartClient();
             if (!string.IsNullOrEmpty(onlineScene))
             {
@@ -177,6 +195,7 @@ namespace Mirror
 
         public void StopClient()
         {
+            StopAllCoroutines();
             foreach (NetworkConnectionToClient conn in NetworkServer.connections.ToList())
                 if (conn.playerObject)
                     DestroyImmediate(conn.playerObject);

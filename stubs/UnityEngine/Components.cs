@@ -11,22 +11,36 @@ namespace UnityEngine
         public AudioClip(string name) { this.name = name; }
     }
 
-    public class AudioSource : Behaviour
+    public class AudioSource : MonoBehaviour
     {
         public AudioClip clip, lastClip;
+        // Stand-in extra: every clip started, until the start program reads and clears them.
+        [NonSerialized] public List<AudioClip> started = new List<AudioClip>();
         public float volume = 1f, pitch = 1f, spatialBlend, minDistance = 1f, maxDistance = 500f, dopplerLevel = 1f;
         public int priority = 128;
         public bool loop, playOnAwake = true, isPlaying;
         public AudioRolloffMode rolloffMode;
 
+        // As in Unity, a source that wakes enabled with a clip plays it when playOnAwake is set.
+        private void Awake()
+        {
+            if (playOnAwake && clip && enabled)
+                Play();
+        }
+
         public void Play()
         {
-            lastClip = clip;
+            PlayOneShot(clip);
             isPlaying = true;
         }
 
         public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => lastClip = clip;
+
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
+        {
+            lastClip = clip;
+            started.Add(clip);
+        }
     }
 
     public class Animator : Behaviour

@@ -76,7 +76,11 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public float value, minValue, maxValue = 1f;
+        private float current;
+        public float minValue, maxValue = 1f;
+
+        // As in Unity, the value stays within minValue..maxValue.
+        public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
     }
 
     public class InputField : Selectable
