@@ -252,7 +252,7 @@ public class ChatBehaviour : NetworkBehaviour
     [Client]
     public void Send(string message)
     {
-        if(!isClientOnly)
+        if(!isClient)
             return;
 
         if(!isLocalPlayer)

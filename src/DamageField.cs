@@ -27,6 +27,8 @@ public class DamageField : MonoBehaviour
             StopAllCoroutines();
 
             gameObject.SetActive(false);
+
+            return;
         }
 
         Collider[] hitEntities = Physics.OverlapSphere(transform.position, collideRadius, LayerMask.GetMask("Player"));

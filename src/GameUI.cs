@@ -481,8 +481,6 @@ public class GameUI : MonoBehaviour
             switch (player.currentTeam)
             {
                 case Team.Neutral:
-                    // A player in neither In_Game nor Spectating gets no team line, which can
-                    // shift the team column against the others.
                     text_teamList.text = string.Format("{0} \n", player.currentTeam);
                     break;
                 case Team.Red:
@@ -496,6 +494,8 @@ public class GameUI : MonoBehaviour
 
         if (player.currentCondition == GameCondition.Spectating)
             text_teamList.text = "Spectate \n";
+        else if (player.currentCondition == GameCondition.Buffering)
+            text_teamList.text = " \n";
 
         // Scans the scene every call, which runs every frame the scoreboard is handled.
         Player[] players = FindObjectsOfType<Player>();
@@ -527,6 +527,8 @@ public class GameUI : MonoBehaviour
 
                     if (playerObject.currentCondition == GameCondition.Spectating)
                         text_teamList.text += "Spectate \n";
+                    else if (playerObject.currentCondition == GameCondition.Buffering)
+                        text_teamList.text += " \n";
                 }
 
     }

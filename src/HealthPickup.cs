@@ -28,7 +28,7 @@ public class HealthPickup : PickupEntity
 
         p.Rpc_PickupEntity(entityID);
 
-        p.NetworkcurrentHealth += quantity;
+        p.NetworkcurrentHealth = Mathf.Min(p.currentHealth + quantity, p.maxHealth);
 
         canPickup = false;
     }

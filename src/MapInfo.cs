@@ -56,8 +56,6 @@ public class MapInfo : MonoBehaviour
         else
             mapCam.SetActive(true);
 
-        // Fog is only ever turned on here, never off, so it persists into maps that leave it
-        // disabled.
         if (enableFog)
         {
             RenderSettings.fog = true;
@@ -65,5 +63,7 @@ public class MapInfo : MonoBehaviour
             RenderSettings.fogMode = fogMode;
             RenderSettings.fogColor = fogColor;
         }
+        else
+            RenderSettings.fog = false;
     }
 }

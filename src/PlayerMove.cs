@@ -337,8 +337,8 @@ public class PlayerMove : NetworkBehaviour
             isJumping = true;
 
             player.local_aSrc.PlayOneShot(jumpInputSound, .45f);
-            StartCoroutine(JumpEvent());
-            StartCoroutine(JumpPress());
+            StartCoroutine("JumpEvent");
+            StartCoroutine("JumpPress");
         }
     }
 
@@ -357,8 +357,8 @@ public class PlayerMove : NetworkBehaviour
 
         StopCoroutine("JumpPress");
         StopCoroutine("JumpEvent");
-        StartCoroutine(JumpPress());
-        StartCoroutine(JumpEvent());
+        StartCoroutine("JumpPress");
+        StartCoroutine("JumpEvent");
 
         if (fwrdForce > 0)
         {
@@ -500,7 +500,7 @@ public class PlayerMove : NetworkBehaviour
             }
 
             yield return null;
-        } while (!RayGroundCheck() && charController.collisionFlags != CollisionFlags.Above);
+        } while (!RayGroundCheck() && (charController.collisionFlags & CollisionFlags.Above) == 0);
 
         isJumping = false;
         isJetpacking = false;

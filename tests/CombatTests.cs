@@ -95,6 +95,31 @@ public class CombatTests
         Assert.False(Play.Get("Cid").isHurt);
     }
 
+    // Cid fires at Bob and leaves in the same frame.
+    [Fact]
+    public void ABlastWhoseShooterLeftHurtsNobody()
+    {
+        Duel("Deathmatch");
+        Program.Run("join Cid");
+        Player cid = Play.Get("Cid");
+        typeof(PlayerShoot).GetMethod("Cmd_Shoot", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(cid.GetComponent<PlayerShoot>(), new object[] { true, Play.Get("Bob").transform.position, Quaternion.identity });
+        Object.DestroyImmediate(cid.gameObject);
+        Program.Run("wait 1");
+        Assert.Equal(100, Play.Get("Bob").currentHealth);
+    }
+
+    // Pushed mid-jump, Ann is thrown as far as from standing: the knockback restarts the one jump loop.
+    [Fact]
+    public void AKnockbackDuringAJumpStartsOneFreshArc()
+    {
+        string[] push = { "wait 300", "put me 0 1.2 0", "mouse 0 -30", "wait 5", "press Mouse1", "wait 20" };
+        Play.Host(push);
+        float fromStanding = Play.Me.transform.position.z;
+        Play.Host(push[0], push[1], push[2], "press Space", "wait 4", push[4], push[5]);
+        Assert.Equal(fromStanding, Play.Me.transform.position.z, 0.3f);
+    }
+
     [Fact]
     public void APushBlastSkipsAPlayerAlreadyPushedAndPushesTheNext()
     {

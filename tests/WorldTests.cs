@@ -7,9 +7,11 @@ using Xunit;
 
 public class WorldTests
 {
-    // Ann joins as a client (a host's player may not chat) and opens the chat.
-    static string Client(params string[] lines) =>
-        Play.Boot("Deathmatch", new[] { "type nicknameInput Ann", "click Join_Game", "wait 40", "press Return", "wait 20" }.Concat(lines).ToArray());
+    // Ann joins as a client, or hosts, and opens the chat.
+    static string Client(params string[] lines) => Chat("Join_Game", lines);
+
+    static string Chat(string click, params string[] lines) =>
+        Play.Boot("Deathmatch", new[] { "type nicknameInput Ann", "click " + click, "wait 40", "press Return", "wait 20" }.Concat(lines).ToArray());
 
     static AudioSource Sound(string name) => AudioManager.instance.sounds.First(s => s.name == name).source;
 
@@ -30,10 +32,12 @@ public class WorldTests
         Assert.True(Play.Get("Bob").transform.position.y > 4);
     }
 
-    [Fact]
-    public void EnterTypesAndSendsNicknameAndTextWithTypingSound()
+    [Theory]
+    [InlineData("Join_Game")]
+    [InlineData("Host_Game")]
+    public void EnterTypesAndSendsNicknameAndTextWithTypingSound(string click)
     {
-        Assert.Contains("typing)", Client("type chat hello", "show"));
+        Assert.Contains("typing)", Chat(click, "type chat hello", "show"));
         Assert.Equal("type", ChatBehaviour.current.aSrc.lastClip.name);
         Assert.Contains("chat: Ann: hello (", Program.Run("press Return", "show"));
     }
