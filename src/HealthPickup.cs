@@ -28,7 +28,7 @@ public class HealthPickup : PickupEntity
 
         p.Rpc_PickupEntity(entityID);
 
-        p.NetworkcurrentHealth = Mathf.Min(p.currentHealth + quantity, p.maxHealth);
+        p.NetworkcurrentHealth += quantity;
 
         canPickup = false;
     }

@@ -113,10 +113,9 @@ public class CombatTests
     [Fact]
     public void AKnockbackDuringAJumpStartsOneFreshArc()
     {
-        string[] push = { "wait 300", "put me 0 1.2 0", "mouse 0 -30", "wait 5", "press Mouse1", "wait 20" };
-        Play.Host(push);
+        Play.Host("wait 300", "put me 0 1.2 0", "mouse 0 -30", "wait 5", "press Mouse1", "wait 20");
         float fromStanding = Play.Me.transform.position.z;
-        Play.Host(push[0], push[1], push[2], "press Space", "wait 4", push[4], push[5]);
+        Play.Host("wait 300", "put me 0 1.2 0", "mouse 0 -30", "press Space", "wait 4", "press Mouse1", "wait 20");
         Assert.Equal(fromStanding, Play.Me.transform.position.z, 0.3f);
     }
 
