@@ -178,7 +178,7 @@ public class PlayerMove : NetworkBehaviour
         }
 
         // Raw axes are used, so there is no smoothing; zero means no key is pressed.
-        bool playerHasNoInput = (vertInput == 0 && horizInput == 0) ? true : false;
+        bool playerHasNoInput = vertInput == 0 && horizInput == 0;
 
         moveDirection = new Vector3(horizInput, 0f, vertInput);
         moveDirection = transform.TransformDirection(moveDirection);
@@ -262,7 +262,7 @@ public class PlayerMove : NetworkBehaviour
             return;
         }
 
-        if (!(player.currentCondition == GameCondition.In_Game))
+        if (player.currentCondition != GameCondition.In_Game)
         {
             return;
         }
@@ -292,7 +292,7 @@ public class PlayerMove : NetworkBehaviour
         LayerMask layersToQuery = LayerMask.GetMask("Ground");
         // Only colliders on the "Ground" layer count. Outside In_Game the player is always treated
         // as grounded, which also turns gravity off.
-        if (Physics.Raycast(transform.position, Vector3.down, groundDetection, layersToQuery) || !(player.currentCondition == GameCondition.In_Game))
+        if (Physics.Raycast(transform.position, Vector3.down, groundDetection, layersToQuery) || player.currentCondition != GameCondition.In_Game)
         {
             charController.stepOffset = .65f;
             return true;
@@ -518,7 +518,7 @@ public class PlayerMove : NetworkBehaviour
     {
         // Holding Shift stops acceleration, and the player loses speed about 8 times faster on the
         // ground.
-        isAccelerating = (Input.GetKey(KeyCode.LeftShift)) ? false : true;
+        isAccelerating = !Input.GetKey(KeyCode.LeftShift);
 
         if (moveDirection == Vector3.zero)
         {
@@ -566,7 +566,7 @@ public class PlayerMove : NetworkBehaviour
 
                 if (vertInput != 0f)
                 {
-                    currentAcceleration = currentAcceleration += accelerationMultiplier * Time.deltaTime;
+                    currentAcceleration += accelerationMultiplier * Time.deltaTime;
                 }
                 else
                 {
@@ -638,10 +638,10 @@ public class PlayerMove : NetworkBehaviour
 
         // airTime grows 18.5 per second normally and 35.5 per second while Shift is held, so
         // falling without accelerating gets heavy faster.
-        float averageSpeed = (isAccelerating == true) ? 18.5f : 35.5f;
+        float airTimeRate = (isAccelerating == true) ? 18.5f : 35.5f;
        
         if (!RayGroundCheck())
-            airTime += averageSpeed * Time.deltaTime;
+            airTime += airTimeRate * Time.deltaTime;
 
         // Landing as reported by the controller itself resets airTime, even where RayGroundCheck
         // misses a non-Ground collider.
