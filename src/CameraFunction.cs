@@ -63,7 +63,7 @@ public class CameraFunction : MonoBehaviour
 
     public void CameraReset()
     {
-        rotY = focusedPlayer.transform.eulerAngles.y - 0f;
+        rotY = focusedPlayer.transform.eulerAngles.y;
         rotX = 0f;
     }
 
@@ -121,8 +121,6 @@ public class CameraFunction : MonoBehaviour
 
     private void FollowTargetObj()
     {
-        Transform target = this._CameraFollowObj;
-
-        transform.position = Vector3.Lerp(transform.position, target.position + positionAdjust, (step) * Time.deltaTime); 
+        transform.position = Vector3.Lerp(transform.position, _CameraFollowObj.position + positionAdjust, step * Time.deltaTime); 
     }
 }

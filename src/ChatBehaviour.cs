@@ -336,7 +336,7 @@ public class ChatBehaviour : NetworkBehaviour
     [ClientRpc]
     private void RpcHandleMessage(string message) 
     {
-        OnMessage?.Invoke($"{message}");
+        OnMessage?.Invoke(message);
     }
 
     #endregion

@@ -361,7 +361,7 @@ public class GameUI : MonoBehaviour
 
         // Casts to float so integer health yields a fraction, e.g. 75 of 100 gives 0.75 rather
         // than 0.
-        healthFillAmount += ( ((float)player.currentHealth / (float)player.maxHealth) - healthFillAmount) * 0.2f;
+        healthFillAmount += ( ((float)player.currentHealth / player.maxHealth) - healthFillAmount) * 0.2f;
         healthMeter.fillAmount = healthFillAmount;
 
         // While isHurt stays true the overlay is held at 0.25; it fades at 0.95 per second once
