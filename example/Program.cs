@@ -194,9 +194,9 @@ public static partial class Program
         AudioSource[] sources = Player.current ? Player.current.GetComponentsInChildren<AudioSource>(true) : new AudioSource[0];
         foreach (AudioSource a in sources)
         {
-            foreach (AudioClip clip in a.started)
+            foreach (AudioClip clip in a.startedClips)
                 s.Append(clip ? " " + clip.name : "");
-            a.started.Clear();
+            a.startedClips.Clear();
         }
         foreach (AudioSource a in sources)
             if (a.loop && a.isPlaying)

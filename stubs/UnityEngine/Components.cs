@@ -15,7 +15,7 @@ namespace UnityEngine
     {
         public AudioClip clip, lastClip;
         // Stand-in extra: every clip started, until the start program reads and clears them.
-        [NonSerialized] public List<AudioClip> started = new List<AudioClip>();
+        [NonSerialized] public List<AudioClip> startedClips = new List<AudioClip>();
         public float volume = 1f, pitch = 1f, spatialBlend, minDistance = 1f, maxDistance = 500f, dopplerLevel = 1f;
         public int priority = 128;
         public bool loop, playOnAwake = true, isPlaying;
@@ -39,7 +39,7 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
             lastClip = clip;
-            started.Add(clip);
+            startedClips.Add(clip);
         }
     }
 
